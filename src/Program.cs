@@ -283,8 +283,8 @@ class Program
 		if (Finished)
 			return;
 
-		// Reaching the end with a value on the stack ends one candidate; only the top of the stack
-		// is tested against the targets.
+		// Reaching the end with a value on the stack ends one candidate; every slot is filled, so all
+		// digits are used and one value remains.
 		if (index == output.Count() && RpnStack.Count > 0)
 		{
 			CalculationsDone++;
@@ -346,6 +346,8 @@ class Program
 
 			foreach (var possibleToken in possibleTokens)
 			{
+				SequenceObject[] branchOutput = output;
+
 				if (possibleToken is OperatorObject)
 				{
 					OperatorObject op = possibleToken as OperatorObject;
@@ -446,30 +448,29 @@ class Program
 					}
 						
 
-					// A unary operator uses a slot without consuming a digit, so the array grows
-					// by one to keep room for the remaining digits, and the estimate is recomputed
-					// for the new length.
-					if (OperatorLookup.RequiredTokens(op.Value) == 1 && tokenIndex < Tokens.Count)
+					// A unary operator uses a slot without consuming a digit or popping a value, so
+					// the array grows by one, and the estimate is recomputed for the new length.
+					if (OperatorLookup.RequiredTokens(op.Value) == 1)
 					{
 						//grow instead of checking each number
 						SequenceObject[] copyOut = new SequenceObject[output.Count() + 1];
 						Array.Copy(output, copyOut, output.Count());
-						// From here this call and its later siblings work on the longer array;
-						// earlier siblings keep the old one.
-						output = copyOut;
+						// Only this operator's branch works on the longer array; its siblings keep
+						// the old one.
+						branchOutput = copyOut;
 
-						EstimatedTotal = (ulong) Math.Pow(AllowedOperators.Count + 1, output.Count() - 2);
+						EstimatedTotal = (ulong) Math.Pow(AllowedOperators.Count + 1, branchOutput.Count() - 2);
 					}
 				}
 
-				output[index] = possibleToken;
+				branchOutput[index] = possibleToken;
 				// Wrapping twice gives a copy in the original order, since building a Stack from a
 				// Stack reverses it; each branch needs its own stack.
 				Stack<Double> newStack = new Stack<double>(new Stack<double>(RpnStack));
 
 				try
 				{
-					newStack = RpnCalculate(newStack, index, output);
+					newStack = RpnCalculate(newStack, index, branchOutput);
 				}
 				catch (Exception ex)
 				{
@@ -484,7 +485,7 @@ class Program
 				if (possibleToken is TokenObject)
 					tokenIndex++;
 
-				Permutate(index + 1, tokenIndex, newStack, output);
+				Permutate(index + 1, tokenIndex, newStack, branchOutput);
 			}
 		}
 	}
