@@ -104,6 +104,10 @@ namespace Attempt3
 							// checked.
 							return Factorial((int) values[0]);
 						}
+						case Operator.Exponent:
+						{
+							return Math.Exp(values[0]);
+						}
 						case Operator.Negative:
 						{
 							return -values[0];
@@ -188,6 +192,7 @@ namespace Attempt3
 					return strings[1] + "." + strings[0];
 					}
 					case Operator.Root:
+					case Operator.Exponent:
 						{
 							return OperatorLookup.GetSymbol(Value) + strings[0];
 						}
