@@ -146,22 +146,19 @@ class Program
 
 		//Add initial number token to output
 		output[0] = Tokens[0];
-		// A valid postfix sequence must start with two operands before any binary operator, so the
-		// first two slots are fixed and the search starts at slot 2. This needs at least two
-		// digits.
-		output[1] = Tokens[1];
+		// A valid postfix sequence must start with an operand, so only the first slot is fixed and
+		// the search starts at slot 1, where a unary operator such as a factorial may go.
 
 		// Each remaining slot may hold any operator or the next digit, giving (operators +
-		// 1)^(slots - 2) as an upper estimate; 7 operators and 9 slots give 8^7 = 2,097,152.
-		EstimatedTotal = (ulong) Math.Pow(AllowedOperators.Count + 1, total - 2);
+		// 1)^(slots - 1) as an upper estimate; 7 operators and 9 slots give 8^8 = 16,777,216.
+		EstimatedTotal = (ulong) Math.Pow(AllowedOperators.Count + 1, total - 1);
 
 		Stack<Double> RpnStack = new Stack<double>();
 
 
 		RpnStack.Push(Tokens[0].Value);
-		RpnStack.Push(Tokens[1].Value);
 
-		Permutate(2, 2, RpnStack, output);
+		Permutate(1, 1, RpnStack, output);
 
 		UpdateTimer.Stop();
 
@@ -459,7 +456,7 @@ class Program
 						// the old one.
 						branchOutput = copyOut;
 
-						EstimatedTotal = (ulong) Math.Pow(AllowedOperators.Count + 1, branchOutput.Count() - 2);
+						EstimatedTotal = (ulong) Math.Pow(AllowedOperators.Count + 1, branchOutput.Count() - 1);
 					}
 				}
 

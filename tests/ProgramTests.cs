@@ -111,6 +111,7 @@ namespace Attempt3.Tests
 		{
 			Assert.Contains("1 + (2 x 3) = 7", Run("N7\n123\nnnyyn"));
 			Assert.DoesNotContain("2! + 3! = 8", Run("N8\n123\nnnyyn"));
+			Assert.Contains("3! + 2 = 8", Run("N8\n32\nnnyyn"));
 		}
 	}
 
