@@ -84,7 +84,7 @@ namespace Attempt3
 							string num1 = values[1].ToString();
 							string num2 = values[0].ToString();
 							string concat = num1 + '.' + num2;
-							return Double.Parse(concat);
+							return Double.Parse(concat, System.Globalization.CultureInfo.InvariantCulture);
 						}
 						else
 							throw new System.Exception("CANNOT CONCATENATE NON-INTEGERS WITH NEW DECIMAL POINT");
@@ -181,7 +181,7 @@ namespace Attempt3
 						}
 					case Operator.Log:
 						{
-							return "Log" + strings[1] + "(" + strings[0] + ")";
+							return "Log" + strings[0] + "(" + strings[1] + ")";
 						}
 					case Operator.Concatenate:
 						{

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Attempt3;
 using Xunit;
 
@@ -140,7 +142,16 @@ namespace Attempt3.Tests
 		{
 			Assert.Equal(123, Evaluate(Operator.Concatenate, 3, 12));
 			Assert.Equal("CANNOT CONCATENATE 0", Assert.Throws<Exception>(() => Evaluate(Operator.Concatenate, 5, 0)).Message);
-			Assert.Equal(1.5, Evaluate(Operator.InsertPoint, 5, 1));
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(1.5, Evaluate(Operator.InsertPoint, 5, 1));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 			Assert.Throws<Exception>(() => Evaluate(Operator.InsertPoint, 5, 1.5));
 		}
 
@@ -161,6 +172,7 @@ namespace Attempt3.Tests
 			Assert.Equal("3!", Infix(Operator.Factorial, "3"));
 			Assert.Equal("√3", Infix(Operator.Root, "3"));
 			Assert.Equal("e^3", Infix(Operator.Exponent, "3"));
+			Assert.Equal("Log2(8)", Infix(Operator.Log, "2", "8"));
 		}
 
 		[Fact]
