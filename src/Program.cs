@@ -69,9 +69,9 @@ class Program
 					Console.WriteLine("Enter lower target bound, e.g. 120 (integer only):");
 					int lower = int.Parse(Console.ReadLine());
 					Console.WriteLine("Enter upper inclusive bound, e.g. 125 (integer only):");
-					int header = int.Parse(Console.ReadLine());
+					int upper = int.Parse(Console.ReadLine());
 
-					for (int n = lower; n < header + 1; n++)
+					for (int n = lower; n < upper + 1; n++)
 						TargetNumbers.Add(n);
 					break;
 				}
