@@ -25,7 +25,7 @@ namespace Attempt3
 				{
 					//NUMBER JOINING
 					case Operator.Concatenate: return "&";
-					case Operator.InsertPoint: return (".");
+					case Operator.InsertPoint: return ".";
 
 					//MATHS
 					case Operator.Add: return "+";
